@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace ExempleMclib
+{
+    public partial class App : Application
+    {
+    }
+}

@@ -1,0 +1,13 @@
+namespace ExempleMclib.Properties
+{
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.VisualStudio.Editors.SettingsDesigner.SettingsSingleFileGenerator", "15.5.0.0")]
+    internal sealed partial class Settings : System.Configuration.ApplicationSettingsBase
+    {
+        private static Settings defaultInstance = (Settings)System.Configuration.SettingsBase.Synchronized(new Settings());
+
+        public static Settings Default
+        {
+            get { return defaultInstance; }
+        }
+    }
+}
