@@ -192,7 +192,7 @@ namespace reechant_regression
         //-----------------------------------------------------------------
         private void lirebut_Click(object sender, RoutedEventArgs e)
         {
-            int DllReturn = TelteNixDllImport.mcReadPodo(lesdata);
+            int DllReturn = MediCapteursDllImport.mcReadPodo(lesdata);
         }
 
         private BitmapImage BitmapToImageSource(System.Drawing.Bitmap bitmap)
@@ -278,8 +278,8 @@ namespace reechant_regression
 
         private void initbut_Click(object sender, RoutedEventArgs e)
         {
-            TelteNixDllImport.mcInitialization("00000000-0000-0000-0000-000000000000", 5, 1);
-            TelteNixDllImport.mcSetParameter(14, 0);
+            MediCapteursDllImport.mcInitialization("00000000-0000-0000-0000-000000000000", 5, 1);
+            MediCapteursDllImport.mcSetParameter(14, 0);
         }
         
         private void calculbut_Click(object sender, RoutedEventArgs e)
@@ -549,9 +549,9 @@ namespace reechant_regression
                 byte[] laputuedata1 = new byte[lesdata.Count() * 4];
                 byte[] laputuedata2 = new byte[laputuedata1.Count() * 4];
                 byte[] laputuedata3 = new byte[laputuedata2.Count() * 4];
-                int DllReturn = TelteNixDllImport.mcDoubleImage(lesdata, laputuedata1, nbligne, nbcol, 0);
-                DllReturn = TelteNixDllImport.mcDoubleImage(laputuedata1, laputuedata2, nbligne * 2, nbcol * 2, 1);
-                DllReturn = TelteNixDllImport.mcDoubleImage(laputuedata2, laputuedata3, nbligne * 4, nbcol * 4, 0);
+                int DllReturn = MediCapteursDllImport.mcDoubleImage(lesdata, laputuedata1, nbligne, nbcol, 0);
+                DllReturn = MediCapteursDllImport.mcDoubleImage(laputuedata1, laputuedata2, nbligne * 2, nbcol * 2, 1);
+                DllReturn = MediCapteursDllImport.mcDoubleImage(laputuedata2, laputuedata3, nbligne * 4, nbcol * 4, 0);
 
                 //matrice2D
                 matrice2D = DataToData2D(laputuedata3, nbligne*8, nbcol*8);
@@ -740,7 +740,7 @@ namespace reechant_regression
 
         private void Letimer_Elapsed(object sender, ElapsedEventArgs e)
         {
-            int DllReturn = TelteNixDllImport.mcReadPodo(lesdata);
+            int DllReturn = MediCapteursDllImport.mcReadPodo(lesdata);
             AlgoOrigine(seuilbasgal, true, true);
             Lesdatacodage = AlgoCompressionNew(seuilbasgal, true);
         }

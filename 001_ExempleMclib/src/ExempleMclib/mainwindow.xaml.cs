@@ -162,7 +162,7 @@ namespace ExempleMclib
             // The bitmap is built on the UI thread. The delegate reads matrice2D when it runs, so
             // it draws the latest frame by then.
             this.Dispatcher.BeginInvoke((ThreadStart)delegate {
-                this.MainVM.WriteableBmp1 = AlviLor.OptimiDraw.dessinermatricecapteursOptimis(matrice2D,min,max,Nbinterpolation);
+                this.MainVM.WriteableBmp1 = AlviLor.OptimiDraw.dessinermatricecapteursOptimis(matrice2D,min,max,Nbinterpolation,data_of_podo_cg);
             });
         }
 
