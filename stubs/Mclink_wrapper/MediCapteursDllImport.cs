@@ -67,8 +67,8 @@ namespace Mclink_wrapper
             return 0;
         }
 
-        // 1 at the foot's middle line down to 0 at its edge, negative outside; dx runs across from
-        // the foot's axis, y down the frame. The foot narrows at the arch.
+        // 1 at the foot's centre down to 0 at its edge, negative outside; dx runs across from the
+        // foot's axis, y down the frame. The foot narrows at the arch.
         private static double Foot(double dx, double y)
         {
             double t = (y - 0.5) / 0.4;
