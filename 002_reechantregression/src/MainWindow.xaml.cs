@@ -132,9 +132,9 @@ namespace reechant_regression
                         // cleared to black.
                         if (val > seuil)
                         {
-                            // Scales so that lemax maps to 255; a value above lemax overflows the
-                            // byte cast and wraps, and lemax = 0 makes the result undefined.
-                            newval = (byte)(val * 255.0 / lemax);
+                            // Scales so that lemax maps to 255; a value above lemax, or any value
+                            // when lemax is 0, is drawn at 255.
+                            newval = (byte)Math.Min(255.0, val * 255.0 / lemax);
                             tabloptimise[i, j] = newval;
                             //Algo1
                             Color col = Color.FromArgb(newval, (byte)255, (byte)0, (byte)0);
@@ -218,20 +218,23 @@ namespace reechant_regression
         /// </summary>
         public void DrawTextonWritablebitmap(WriteableBitmap writeableBitmap, byte[,] latablevaleurorigine)
         {
-            Bitmap bitmap = BitmapFromWriteableBitmap(writeableBitmap);
-            Graphics g = Graphics.FromImage(bitmap);
-            // Both operands are int, so the spacing is truncated before it is stored as a double.
-            double facteurmulti = bitmap.Width / latablevaleurorigine.GetLength(0);
-            for (int i = 0; i < latablevaleurorigine.GetLength(0); i++)
+            using (Bitmap bitmap = BitmapFromWriteableBitmap(writeableBitmap))
+            using (Graphics g = Graphics.FromImage(bitmap))
+            using (System.Drawing.Font police = new System.Drawing.Font("Tahoma", 14))
             {
-                //Top
-                g.DrawString(latablevaleurorigine[i, 1].ToString(),
-                    new System.Drawing.Font("Tahoma", 14),
-                    System.Drawing.Brushes.White,
-                    new System.Drawing.PointF((float)(i * facteurmulti), 10));
-            }
+                // Both operands are int, so the spacing is truncated before it is stored as a double.
+                double facteurmulti = bitmap.Width / latablevaleurorigine.GetLength(0);
+                for (int i = 0; i < latablevaleurorigine.GetLength(0); i++)
+                {
+                    //Top
+                    g.DrawString(latablevaleurorigine[i, 1].ToString(),
+                        police,
+                        System.Drawing.Brushes.White,
+                        new System.Drawing.PointF((float)(i * facteurmulti), 10));
+                }
             
-            MainVM.WriteableBmp2 = new WriteableBitmap(BitmapToImageSource(bitmap));
+                MainVM.WriteableBmp2 = new WriteableBitmap(BitmapToImageSource(bitmap));
+            }
 
         }
 
@@ -247,9 +250,10 @@ namespace reechant_regression
                 enc.Frames.Add(BitmapFrame.Create(writeBmp));
 
                 enc.Save(outStream);
-                // A GDI+ Bitmap built on a stream needs that stream for its whole lifetime, and
-                // this one is disposed when the using block ends.
-                bmp = new Bitmap(outStream);
+                // A GDI+ Bitmap built on a stream needs that stream for its whole lifetime, so
+                // the bitmap returned is a copy that no longer reads the stream.
+                using (Bitmap surflux = new Bitmap(outStream))
+                    bmp = new Bitmap(surflux);
 
             }
             return bmp;
@@ -289,9 +293,8 @@ namespace reechant_regression
 
         private void plusbut_Click(object sender, RoutedEventArgs e)
         {
-            // A value outside the SByte range (e.g. 128) makes Convert throw; calculer later needs
-            // a byte, so negative values fail there.
-            seuiltxtbx.Text = (Convert.ToSByte(seuiltxtbx.Text) + 1).ToString();
+            // The threshold is a byte, so it stops at 255.
+            seuiltxtbx.Text = Math.Min(Convert.ToByte(seuiltxtbx.Text) + 1, 255).ToString();
             calculer();
         }
 
@@ -436,14 +439,13 @@ namespace reechant_regression
                     double multiL2 = 0.5;
                     double multiH1 = 1;
                     double multiH2 = 0.5;
-                    // i % 1.5 is 0 only when i is even (i*1.5 whole), so odd i take the other pair
-                    // of weights.
-                    if (!(i % 1.5 == 0))
+                    // i*1.5 is whole only when i is even, so odd i take the other pair of weights.
+                    if (!(i % 2 == 0))
                     {
                         multiL1 = 0.5;
                         multiL2 = 1;
                     }
-                    if (!(j % 1.5 == 0))
+                    if (!(j % 2 == 0))
                     {
                         multiH1 = 0.5;
                         multiH2 = 1;
@@ -529,7 +531,7 @@ namespace reechant_regression
 
         private void moinsbut_Click(object sender, RoutedEventArgs e)
         {
-            seuiltxtbx.Text = (Convert.ToSByte(seuiltxtbx.Text) - 1).ToString();
+            seuiltxtbx.Text = Math.Max(Convert.ToByte(seuiltxtbx.Text) - 1, 0).ToString();
             calculer();
         }
 
@@ -706,8 +708,9 @@ namespace reechant_regression
             for (int i = 0; i < leblocdecode.GetLength(0); i++)
             {
                 // Rows flagged false consume nothing from MasqueCcomplet, which is why index2
-                // advances only inside kept rows.
-                if (Datacodageloc.masqueL[i])
+                // advances only inside kept rows. Before any encoding masqueL is empty and every
+                // row stays at 0.
+                if (i < Datacodageloc.masqueL.Count && Datacodageloc.masqueL[i])
                 {
                     for (int j = 0; j < leblocdecode.GetLength(1); j++)
                     {
@@ -729,8 +732,8 @@ namespace reechant_regression
         {
             totalAlgoNew = 0; //réinit
             totalAlgoOld = 0;
-            // A 20 ms tick; the Elapsed handler runs on a thread-pool thread, so ticks may overlap
-            // when one tick takes longer.
+            // A 20 ms tick; the Elapsed handler runs on a thread-pool thread and skips a tick that
+            // comes while the previous one still runs.
             letimer.Interval = TimeSpan.FromMilliseconds(20).TotalMilliseconds;
             // Removing before adding keeps a single subscription when Start is pressed repeatedly.
             letimer.Elapsed -= new ElapsedEventHandler(this.Letimer_Elapsed);
@@ -740,9 +743,19 @@ namespace reechant_regression
 
         private void Letimer_Elapsed(object sender, ElapsedEventArgs e)
         {
-            int DllReturn = MediCapteursDllImport.mcReadPodo(lesdata);
-            AlgoOrigine(seuilbasgal, true, true);
-            Lesdatacodage = AlgoCompressionNew(seuilbasgal, true);
+            // A tick that comes while the previous one still runs is skipped, so only one thread
+            // at a time uses lesdata and the running totals.
+            if (!Monitor.TryEnter(letimer)) return;
+            try
+            {
+                int DllReturn = MediCapteursDllImport.mcReadPodo(lesdata);
+                AlgoOrigine(seuilbasgal, true, true);
+                Lesdatacodage = AlgoCompressionNew(seuilbasgal, true);
+            }
+            finally
+            {
+                Monitor.Exit(letimer);
+            }
         }
 
         private void stopbut_Click(object sender, RoutedEventArgs e)

@@ -37,7 +37,7 @@ namespace ExempleMclib
         private DateTime derntemps = DateTime.Now;
         /// <summary>
         /// It starts at 1 so the first timer-mode rate covers ten ticks from the stopwatch start.
-        /// The loop mode also uses this counter and never resets it.
+        /// The loop mode also uses this counter and sets it back to 1 when it starts.
         /// </summary>
         private int nbimages = 1;
         private int freqmesure = 0;
@@ -136,9 +136,9 @@ namespace ExempleMclib
             byte[] tempdata2 = new byte[lesdata.Count() * 4];
             byte[] tempdata4 = new byte[tempdata2.Count() * 4];
             byte[] tempdata8 = new byte[tempdata4.Count() * 4];
-           // Values above 3 are capped. Negative values match no case, so matrice2D keeps the
-           // previous frame, or null before any.
+           // Values above 3 are capped and negative values draw the frame without interpolation.
            if(interpoNb>3) interpoNb = 3;
+           if(interpoNb<0) interpoNb = 0;
            switch (interpoNb) {  //0 pas d'interpolation 1 2 3 retournent des images interpolés
                 case 0:  
                     matrice2D = DataToData2D(lesdata,nRow,ncol);
@@ -181,36 +181,46 @@ namespace ExempleMclib
         /// </summary>
         private void Letimer_Elapsed(object sender, ElapsedEventArgs e)
         {
-            int r = MediCapteursDllImport.mcReadPodo(lesdata); 
-            // A failed read is counted, and lesdata still goes to Interpolation.
-            if (r < 0) {
-                nberreur++;
+            // A tick that comes while the previous one still runs is skipped, so only one thread
+            // at a time uses lesdata and the counters.
+            if (!Monitor.TryEnter(letimer)) return;
+            try {
+                int r = MediCapteursDllImport.mcReadPodo(lesdata); 
+                // A failed read is counted, and lesdata still goes to Interpolation.
+                if (r < 0) {
+                    nberreur++;
+                }
+                // Rate over the last ten ticks: 10 frames in 500 ms gives 20.
+                if (nbimages == 10) {
+                    freqmesure = (int)(nbimages * 1000d / lechrono.ElapsedMilliseconds);
+                    lechrono.Restart();
+                    nbimages = 0;
+                    this.Dispatcher.BeginInvoke((ThreadStart)delegate {
+                        this.MainVM.Freqaffimage = freqmesure.ToString() ;
+                    });
+                }
+                nbimages++;
+                Interpolation(Nbinterpolation);
             }
-            // Rate over the last ten ticks: 10 frames in 500 ms gives 20.
-            if (nbimages == 10) {
-                freqmesure = (int)(nbimages * 1000d / lechrono.ElapsedMilliseconds);
-                lechrono.Restart();
-                nbimages = 0;
-                this.Dispatcher.BeginInvoke((ThreadStart)delegate {
-                    this.MainVM.Freqaffimage = freqmesure.ToString() ;
-                });
-            }
-            nbimages++;
-            Interpolation(Nbinterpolation);
+            finally { Monitor.Exit(letimer); }
         }
         private void mesurecontinuebut_Click_1(object sender, System.Windows.RoutedEventArgs e) {
             freqmesure = 0;
             nbimages = 1;
             nberreur = 0;
-            // Convert.ToInt32 throws on non-numeric text. The period is 1000 / freq ms, so 20 Hz
-            // gives 50 ms.
-            int freq = System.Convert.ToInt32(freqtxtbx.Text);
+            // The frequency must be a positive whole number. The period is 1000 / freq ms, so
+            // 20 Hz gives 50 ms.
+            int freq;
+            if (!int.TryParse(freqtxtbx.Text, out freq) || freq <= 0) {
+                MessageBox.Show("Frequency error");
+                return;
+            }
             int intervalll = (int)(1000d / freq);
             Nbinterpolation = System.Convert.ToInt32(NbInterTxtbx.Text);
             // In this mode the device always runs at 40.
             int ress = MediCapteursDllImport.mcStartAcqContinue(40);
             letimer.Interval = TimeSpan.FromMilliseconds(intervalll).TotalMilliseconds;
-            lechrono.Start();
+            lechrono.Restart();
             letimer.Start();
         }
 
@@ -220,8 +230,15 @@ namespace ExempleMclib
         }
 
         private void continubouclebut_Click(object sender, System.Windows.RoutedEventArgs e) {
+            // A second click while the loop runs starts no second loop.
+            if (Treel) return;
             nberreur = 0;
-            int freq = Convert.ToInt32(freqtxtbx.Text);
+            nbimages = 1;
+            int freq;
+            if (!int.TryParse(freqtxtbx.Text, out freq) || freq <= 0) {
+                MessageBox.Show("Frequency error");
+                return;
+            }
             // interval is taken from the typed value before the 50 Hz cap, so the cap changes only
             // the device rate and the text box.
             int interval = (int)(1000.0 / freq);
@@ -235,11 +252,12 @@ namespace ExempleMclib
             if (freq > freqdll) freqdll = freq;
             int res = MediCapteursDllImport.mcStartAcqContinue(freqdll);
             if (res >= 0) {
-                // Blocks the UI thread for 500 ms before the read loop starts.
+                // Blocks the UI thread for 500 ms before the read loop starts. Treel is set here,
+                // so a Stop clicked before the thread runs still ends it.
                 Thread.Sleep(500);
+                Treel = true;
                 new Thread(() => {
-                    Treel = true;
-                    lechrono.Start();
+                    lechrono.Restart();
                     long tps = 0;
                     // Busy-polls the stopwatch until stopbut clears Treel.
                     while (Treel) {
@@ -268,7 +286,7 @@ namespace ExempleMclib
                             }
                         }
                     }
-                }).Start();
+                }) { IsBackground = true }.Start();
             }
         }
 
