@@ -11,15 +11,15 @@ namespace AlviLor
 
         public static WriteableBitmap dessinermatricecapteursOptimis(byte[,] tablvaleurs, byte seuil, byte lemax,int Nbinterpolation, byte[] CdP = null, int[] tanCoor = null)
         {
-            int LeH = tablvaleurs.GetLength(0);
-            int LaL = tablvaleurs.GetLength(1);
-            byte[,] table = new byte[LeH, LaL];
+            int nbcol = tablvaleurs.GetLength(0);
+            int nbligne = tablvaleurs.GetLength(1);
+            byte[,] table = new byte[nbcol, nbligne];
 
             Array.Copy(tablvaleurs, table, tablvaleurs.Length);
 
             // The first dimension of the grid (i) maps to x and the second (j) maps to y.
-            int Lbitmap = LeH * 3;
-            int Hbitmap = LaL * 3;
+            int Lbitmap = nbcol * 3;
+            int Hbitmap = nbligne * 3;
 
             if (Lbitmap > Hbitmap)
             { Hbitmap = Lbitmap; }
@@ -32,8 +32,8 @@ namespace AlviLor
             // The bitmap is square with side 3 × the larger grid dimension, so cells stretch along
             // the shorter axis. For a 10 × 20 grid the side is 60, giving cells 6 px wide and 3 px
             // high.
-            int tailleDuPointL = (int) ((double) Lbitmap / (double) LeH);
-            int tailleDuPointH = (int) ((double) Hbitmap / (double)LaL);
+            int tailleDuPointL = (int) ((double) Lbitmap / (double) nbcol);
+            int tailleDuPointH = (int) ((double) Hbitmap / (double)nbligne);
 
 
             // Returning inside the using releases the bitmap context before the caller gets the
@@ -41,13 +41,13 @@ namespace AlviLor
             using (wbmp.GetBitmapContext())
             {
 
-                int largeur = 0, hauteur = 0;
-                byte valeur = 0, pasecrite = 0;
+                int x0 = 0, y0 = 0;
+                byte valeur = 0, newval = 0;
 
 
-                for (int j = 0; j < LaL; j++)
+                for (int j = 0; j < nbligne; j++)
                 {
-                    for (int i = 0; i < LeH; i++)
+                    for (int i = 0; i < nbcol; i++)
                     {
                         valeur = tablvaleurs[i, j];
 
@@ -55,16 +55,16 @@ namespace AlviLor
                         if (valeur > seuil)
                         {
                             // calcul esthétique et visuel !
-                            pasecrite =(byte)(valeur * 255.0 / lemax);
+                            newval =(byte)(valeur * 255.0 / lemax);
 
-                            table[i, j] = pasecrite;
+                            table[i, j] = newval;
 
-                            Color coul = ColorFromHrapide(pasecrite);
+                            Color coul = ColorFromHrapide(newval);
 
-                            largeur = i * tailleDuPointL;
-                            hauteur = j * tailleDuPointH;
+                            x0 = i * tailleDuPointL;
+                            y0 = j * tailleDuPointH;
 
-                            wbmp.FillRectangle(largeur, hauteur, largeur + tailleDuPointL, hauteur + tailleDuPointH, coul);
+                            wbmp.FillRectangle(x0, y0, x0 + tailleDuPointL, y0 + tailleDuPointH, coul);
                         }
                     }
                 }
@@ -105,21 +105,21 @@ namespace AlviLor
             int Hi = Convert.ToInt32(Math.Floor(hue / 60)) % 6;
             double f = hue / 60 - Math.Floor(hue / 60);
 
-            byte V = (byte)(255);
-            byte S = 255;
+            byte alpha = (byte)(255);
+            byte v = 255;
             byte p = (byte)(0);
-            byte Q = Convert.ToByte(255 * (1 - f));
+            byte q = Convert.ToByte(255 * (1 - f));
             byte t = Convert.ToByte(255 * f);
 
 
-            // The first FromArgb argument is alpha, so every colour is opaque and S is the fixed
+            // The first FromArgb argument is alpha, so every colour is opaque and v is the fixed
             // 255 channel.
-            if (Hi == 0) return Color.FromArgb(V,S,t, p);
-            else if (Hi == 1) return Color.FromArgb(V,Q,S, p);
-            else if (Hi == 2) return Color.FromArgb(V,p,S, t);
-            else if (Hi == 3) return Color.FromArgb(V,p, Q, S);
-            else if (Hi == 4) return Color.FromArgb(V,t, p, S);
-            else return Color.FromArgb(V,S, p, Q);
+            if (Hi == 0) return Color.FromArgb(alpha,v,t, p);
+            else if (Hi == 1) return Color.FromArgb(alpha,q,v, p);
+            else if (Hi == 2) return Color.FromArgb(alpha,p,v, t);
+            else if (Hi == 3) return Color.FromArgb(alpha,p, q, v);
+            else if (Hi == 4) return Color.FromArgb(alpha,t, p, v);
+            else return Color.FromArgb(alpha,v, p, q);
         }
 
         // determine les coordonnees bitmap par rapport a coordonnees normalisee d'inclinometre.

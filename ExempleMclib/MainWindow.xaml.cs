@@ -215,11 +215,11 @@ namespace ExempleMclib
                 MessageBox.Show("Frequency error");
                 return;
             }
-            int intervalll = (int)(1000d / freq);
+            int interval = (int)(1000d / freq);
             Nbinterpolation = System.Convert.ToInt32(NbInterTxtbx.Text);
             // In this mode the device always runs at 40.
             int ress = MediCapteursDllImport.mcStartAcqContinue(40);
-            letimer.Interval = TimeSpan.FromMilliseconds(intervalll).TotalMilliseconds;
+            letimer.Interval = TimeSpan.FromMilliseconds(interval).TotalMilliseconds;
             lechrono.Restart();
             letimer.Start();
         }

@@ -167,24 +167,23 @@ namespace reechant_regression
             // Position within the sector, 0 to <1; e.g. hue 90 gives hi = 1 and f = 0.5.
             double f = hue / 60 - Math.Floor(hue / 60);
 
-            byte v1 = 255;
-            byte v2 = 255;
-            byte v3 = 0;
-            byte p = Convert.ToByte(255 * (1 - f));
-            byte q = Convert.ToByte(255 * f);
+            byte v = 255;
+            byte p = 0;
+            byte q = Convert.ToByte(255 * (1 - f));
+            byte t = Convert.ToByte(255 * f);
 
             if (hi == 0)     //FF0000 to ffff00
-                return Color.FromArgb(255, v2, q, v3);
+                return Color.FromArgb(255, v, t, p);
             else if (hi == 1)
-                return Color.FromArgb(255, p, v2, v3);
+                return Color.FromArgb(255, q, v, p);
             else if (hi == 2)
-                return Color.FromArgb(255, v3, v2, q);
+                return Color.FromArgb(255, p, v, t);
             else if (hi == 3)
-                return Color.FromArgb(255, v3, p, v2);
+                return Color.FromArgb(255, p, q, v);
             else if (hi == 4)
-                return Color.FromArgb(255, q, v3, v2);
+                return Color.FromArgb(255, t, p, v);
             else
-                return Color.FromArgb(255, v2, v3, p);
+                return Color.FromArgb(255, v, p, q);
         }
         //===========================================================================
 
@@ -548,15 +547,15 @@ namespace reechant_regression
             {
                 // Each mcDoubleImage call doubles both sides, so three passes turn 40×40 into
                 // 320×320 (1600 × 64 bytes); the buffers are sized 4× per step.
-                byte[] laputuedata1 = new byte[lesdata.Count() * 4];
-                byte[] laputuedata2 = new byte[laputuedata1.Count() * 4];
-                byte[] laputuedata3 = new byte[laputuedata2.Count() * 4];
-                int DllReturn = MediCapteursDllImport.mcDoubleImage(lesdata, laputuedata1, nbligne, nbcol, 0);
-                DllReturn = MediCapteursDllImport.mcDoubleImage(laputuedata1, laputuedata2, nbligne * 2, nbcol * 2, 1);
-                DllReturn = MediCapteursDllImport.mcDoubleImage(laputuedata2, laputuedata3, nbligne * 4, nbcol * 4, 0);
+                byte[] tempdata2 = new byte[lesdata.Count() * 4];
+                byte[] tempdata4 = new byte[tempdata2.Count() * 4];
+                byte[] tempdata8 = new byte[tempdata4.Count() * 4];
+                int DllReturn = MediCapteursDllImport.mcDoubleImage(lesdata, tempdata2, nbligne, nbcol, 0);
+                DllReturn = MediCapteursDllImport.mcDoubleImage(tempdata2, tempdata4, nbligne * 2, nbcol * 2, 1);
+                DllReturn = MediCapteursDllImport.mcDoubleImage(tempdata4, tempdata8, nbligne * 4, nbcol * 4, 0);
 
                 //matrice2D
-                matrice2D = DataToData2D(laputuedata3, nbligne*8, nbcol*8);
+                matrice2D = DataToData2D(tempdata8, nbligne*8, nbcol*8);
             }
             else
             {
@@ -566,10 +565,10 @@ namespace reechant_regression
             
             //algo de compression de base
 
-            int lub = matrice2D.GetLength(1); //récupère dans le tableau de la première ligne, la longueur
-            int ymin = 0; //haut rect
-            int lmax = matrice2D.GetLength(0);  //pour l'axe x
-            int xmax = 0;   //bas rect
+            int ligneMin = matrice2D.GetLength(1); //haut du rectangle
+            int ligneMax = 0; //bas du rectangle
+            int colMin = matrice2D.GetLength(0);  //gauche du rectangle
+            int colMax = 0;   //droite du rectangle
             bool start;
             bool axInit = false;
 
@@ -581,27 +580,27 @@ namespace reechant_regression
                     // Unlike calculer, a value equal to the threshold counts as active here.
                     if (matrice2D[col, ligne] >= seuilbas)
                     {
-                        if (col < lmax)
-                            lmax = col;
-                        if (col > xmax)
-                            xmax = col;
+                        if (col < colMin)
+                            colMin = col;
+                        if (col > colMax)
+                            colMax = col;
                         start = true;
                         axInit = true;
                     }
                 }
                 if (start == true)
                 {
-                    if (ligne < lub)
-                        lub = ligne;
-                    if (ligne > ymin)
-                        ymin = ligne;
+                    if (ligne < ligneMin)
+                        ligneMin = ligne;
+                    if (ligne > ligneMax)
+                        ligneMax = ligne;
                 }
             }
             //calcul du nombre de capteurs utilisé pour le compresseur
             int nbCaptUtile = 0;
             //surface du rectangle
             if (axInit) //analyse non vide contre try catch
-                nbCaptUtile = ((xmax - lmax) + 1) * ((ymin - lub) + 1) + 8;
+                nbCaptUtile = ((colMax - colMin) + 1) * ((ligneMax - ligneMin) + 1) + 8;
 
             //dans le cas où on veut récuperer le nombre de capteur total utilisé
             if (cumule)
