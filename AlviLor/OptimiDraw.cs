@@ -105,9 +105,9 @@ namespace AlviLor
             int Hi = Convert.ToInt32(Math.Floor(hue / 60)) % 6;
             double f = hue / 60 - Math.Floor(hue / 60);
 
-            byte alpha = (byte)(255);
+            byte alpha = 255;
             byte v = 255;
-            byte p = (byte)(0);
+            byte p = 0;
             byte q = Convert.ToByte(255 * (1 - f));
             byte t = Convert.ToByte(255 * f);
 

@@ -125,12 +125,11 @@ namespace ExempleMclib
         private void Interpolation(int interpoNb) {
             byte[] lesdonneescalcul = new byte[12];
             byte[] data_of_podo_cg = new byte[24];
-            int gpodocogreload = MediCapteursDllImport.mcGetPodoCG(lesdata, data_of_podo_cg);
-            int gpodocalculs = MediCapteursDllImport.mcGetCalculs(lesdata, lesdonneescalcul);
+            MediCapteursDllImport.mcGetPodoCG(lesdata, data_of_podo_cg);
+            MediCapteursDllImport.mcGetCalculs(lesdata, lesdonneescalcul);
             // Offsets 0 and 4 of the 12-byte block give the colour range passed to the drawing.
             byte min = lesdonneescalcul[0];
             byte max = lesdonneescalcul[4];
-            int xCG = System.BitConverter.ToInt32(lesdonneescalcul, 8);
             // Each mcDoubleImage pass multiplies the byte count by four: 2304 → 9216 → 36864 →
             // 147456, which is 96², 192² and 384². All three buffers are allocated on every call.
             byte[] tempdata2 = new byte[lesdata.Count() * 4];
@@ -144,18 +143,18 @@ namespace ExempleMclib
                     matrice2D = DataToData2D(lesdata,nRow,ncol);
                     break;
                 case 1:
-                    int r = MediCapteursDllImport.mcDoubleImage(lesdata, tempdata2, nRow, ncol, 0);
+                    MediCapteursDllImport.mcDoubleImage(lesdata, tempdata2, nRow, ncol, 0);
                     matrice2D = DataToData2D(tempdata2, nRow*2, ncol*2);
                     break;
                 case 2:
-                    int r2 = MediCapteursDllImport.mcDoubleImage(lesdata, tempdata2, nRow, ncol, 0);
-                    r2 = MediCapteursDllImport.mcDoubleImage(tempdata2, tempdata4, nRow*2, ncol*2, 0);
+                    MediCapteursDllImport.mcDoubleImage(lesdata, tempdata2, nRow, ncol, 0);
+                    MediCapteursDllImport.mcDoubleImage(tempdata2, tempdata4, nRow*2, ncol*2, 0);
                     matrice2D = DataToData2D(tempdata4, nRow * 4, ncol * 4);
                     break;
                 case 3:
-                    int r3 = MediCapteursDllImport.mcDoubleImage(lesdata, tempdata2, nRow, ncol, 0);
-                    r3 = MediCapteursDllImport.mcDoubleImage(tempdata2, tempdata4, nRow * 2, ncol * 2, 0);
-                    r3 = MediCapteursDllImport.mcDoubleImage(tempdata4, tempdata8, nRow * 4, ncol * 4, 0);
+                    MediCapteursDllImport.mcDoubleImage(lesdata, tempdata2, nRow, ncol, 0);
+                    MediCapteursDllImport.mcDoubleImage(tempdata2, tempdata4, nRow * 2, ncol * 2, 0);
+                    MediCapteursDllImport.mcDoubleImage(tempdata4, tempdata8, nRow * 4, ncol * 4, 0);
                     matrice2D = DataToData2D(tempdata8, nRow * 8, ncol * 8);
                     break;
             }
@@ -171,7 +170,7 @@ namespace ExempleMclib
             // Ends both continuous modes, the timer and the Treel loop.
             letimer.Stop();
             lechrono.Stop();
-            int ress = MediCapteursDllImport.mcStopAcqContinue(); 
+            MediCapteursDllImport.mcStopAcqContinue(); 
             Treel = false;
         }
 
@@ -218,7 +217,7 @@ namespace ExempleMclib
             int interval = (int)(1000d / freq);
             Nbinterpolation = System.Convert.ToInt32(NbInterTxtbx.Text);
             // In this mode the device always runs at 40.
-            int ress = MediCapteursDllImport.mcStartAcqContinue(40);
+            MediCapteursDllImport.mcStartAcqContinue(40);
             letimer.Interval = TimeSpan.FromMilliseconds(interval).TotalMilliseconds;
             lechrono.Restart();
             letimer.Start();

@@ -136,11 +136,7 @@ namespace reechant_regression
                             // when lemax is 0, is drawn at 255.
                             newval = (byte)Math.Min(255.0, val * 255.0 / lemax);
                             tabloptimise[i, j] = newval;
-                            //Algo1
-                            Color col = Color.FromArgb(newval, (byte)255, (byte)0, (byte)0);
-                            // Overrides the alpha-red colour built on the line above, so only the
-                            // colormap colour is drawn.
-                            col = ColorFromHrapide(newval); //test new colormap
+                            Color col = ColorFromHrapide(newval);
                             x0 = i * largeurcarre;
                             y0 = j * hauteurcarre;
                             wbm.FillRectangle(x0, y0, x0 + largeurcarre, y0 + hauteurcarre, col);
@@ -191,7 +187,7 @@ namespace reechant_regression
         //-----------------------------------------------------------------
         private void lirebut_Click(object sender, RoutedEventArgs e)
         {
-            int DllReturn = MediCapteursDllImport.mcReadPodo(lesdata);
+            MediCapteursDllImport.mcReadPodo(lesdata);
         }
 
         private BitmapImage BitmapToImageSource(System.Drawing.Bitmap bitmap)
@@ -383,12 +379,12 @@ namespace reechant_regression
             int w2 = w * coefmultipliX, h2 = h * coefmultipliY;
             byte[,] lamatricedest = new byte[w2, h2];
 
-            int a, b, c, d, x, y, index;
+            int a, b, c, d, x, y;
             // Ratio (w-1)/w2 keeps x+1 inside the source: for w = 40, w2 = 80 the largest x is
             // (int)(39/80*79) = 38.
             float x_ratio = ((float)(w - 1)) / w2;
             float y_ratio = ((float)(h - 1)) / h2;
-            float x_diff, y_diff, ya, yb;
+            float x_diff, y_diff;
             int ii;
             for (int i = 0; i < h2; i++)
             {
@@ -398,7 +394,6 @@ namespace reechant_regression
                     y = (int)(y_ratio * i);
                     x_diff = (x_ratio * j) - x;
                     y_diff = (y_ratio * i) - y;
-                    index = y * w + x;
                     a = pixels[x, y] & 0xff;
                     b = pixels[x + 1, y] & 0xff;
                     c = pixels[x, y + 1] & 0xff;
@@ -422,15 +417,14 @@ namespace reechant_regression
             int nbcol = anciennematrice.GetLength(1);
             // e.g. 40 / 1.5 gives 26; the last row and column of the result are left at zero by
             // the loops below.
-            int nouvellelargmatrice = (int)((int)nbligne / 1.5);
-            int nouvellehautmatrice = (int)((int)nbcol / 1.5);
+            int nouvellelargmatrice = (int)(nbligne / 1.5);
+            int nouvellehautmatrice = (int)(nbcol / 1.5);
             //-----------
             byte[,] nouvellematrice = new byte[nouvellelargmatrice, nouvellehautmatrice];
             for (int j = 0; j < (nouvellehautmatrice - 1); j++)
             {
                 for (int i = 0; i < (nouvellelargmatrice - 1); i++)
                 {
-                    List<double> lesvaleurs = new List<double>();
                     double valueavantl = (i * 1.5);
                     double valueavanth = (j * 1.5);
                     //pour la formule modulable pour le taux ancien->nouvelle matrice
@@ -476,7 +470,6 @@ namespace reechant_regression
                 for (int i = 0; i < (nbligne - 1); i++)
                 {
                     List<double> lesvaleurs = new List<double>();
-                    int nbval = 0;
                     lesvaleurs.Add(anciennematrice[i, j]);
                     lesvaleurs.Add(anciennematrice[i + 1, j]);
                     nouvellematrice[i, j] = moyenne(lesvaleurs);
@@ -498,13 +491,11 @@ namespace reechant_regression
             int nbcol = anciennematrice.GetLength(1);
 
             byte[,] nouvellematrice = new byte[nouvellelargmatrice, nbcol];
-            double facteur = (double)nouvellelargmatrice / (double)nbligne;
-            for (int j = 0, i = 0, k = 0; k < nbcol; k++)
+            for (int k = 0; k < nbcol; k++)
             {
                 for (int u = 0; u < nouvellelargmatrice; u++)
                 {
                     List<double> lesvaleurs = new List<double>();
-                    int nbval = 0;
                     // Reads columns u*2 and u*2+1, so nouvellelargmatrice must be at most half of
                     // dimension 0.
                     lesvaleurs.Add(anciennematrice[u * 2, k]);
@@ -521,7 +512,7 @@ namespace reechant_regression
             double total = 0;
             for (int i = 0; i < lesvaleurs.Count; i++)
             {
-                total += (double)lesvaleurs[i];
+                total += lesvaleurs[i];
             }
             // Truncates toward zero; an empty list gives NaN, and its byte cast has no defined
             // value.
@@ -550,9 +541,9 @@ namespace reechant_regression
                 byte[] tempdata2 = new byte[lesdata.Count() * 4];
                 byte[] tempdata4 = new byte[tempdata2.Count() * 4];
                 byte[] tempdata8 = new byte[tempdata4.Count() * 4];
-                int DllReturn = MediCapteursDllImport.mcDoubleImage(lesdata, tempdata2, nbligne, nbcol, 0);
-                DllReturn = MediCapteursDllImport.mcDoubleImage(tempdata2, tempdata4, nbligne * 2, nbcol * 2, 1);
-                DllReturn = MediCapteursDllImport.mcDoubleImage(tempdata4, tempdata8, nbligne * 4, nbcol * 4, 0);
+                MediCapteursDllImport.mcDoubleImage(lesdata, tempdata2, nbligne, nbcol, 0);
+                MediCapteursDllImport.mcDoubleImage(tempdata2, tempdata4, nbligne * 2, nbcol * 2, 1);
+                MediCapteursDllImport.mcDoubleImage(tempdata4, tempdata8, nbligne * 4, nbcol * 4, 0);
 
                 //matrice2D
                 matrice2D = DataToData2D(tempdata8, nbligne*8, nbcol*8);
@@ -747,7 +738,7 @@ namespace reechant_regression
             if (!Monitor.TryEnter(letimer)) return;
             try
             {
-                int DllReturn = MediCapteursDllImport.mcReadPodo(lesdata);
+                MediCapteursDllImport.mcReadPodo(lesdata);
                 AlgoOrigine(seuilbasgal, true, true);
                 Lesdatacodage = AlgoCompressionNew(seuilbasgal, true);
             }
